@@ -13,10 +13,10 @@ class FileHandler
 
     SafeFileHandle handle;
 
-    [DllImport("kernel32", SetLastError = true)]
+    [DllImport("kernel32", SetLastError = true, CharSet = CharSet.Unicode)]
     static extern int DeleteFile(string FileName);
     
-    [DllImport("kernel32", SetLastError = true)]
+    [DllImport("kernel32", SetLastError = true, CharSet = CharSet.Unicode)]
     static extern SafeFileHandle CreateFile(string FileName, uint DesiredAccess, uint ShareMode, 
                                                uint SecurityAttributes, uint CreationDisposition,
                                                uint FlagsAndAttributes, int hTemplateFile);

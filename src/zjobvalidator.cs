@@ -132,12 +132,12 @@ public class zjobvalidator
             }
         }        
 
-        Uri tmpuri = new Uri(args[0]);
+        Uri tmpuri = new Uri(Path.GetFullPath(args[0]));
 /* check content type and rel type end*/
 
-        XpsDocument my_doc = new XpsDocument(diskpkg, CompressionOption.NotCompressed, args[0]);
+        XpsDocument my_doc = new XpsDocument(diskpkg, CompressionOption.NotCompressed, Path.GetFullPath(args[0]));
         XpsDocumentWriter writer = XpsDocument.CreateXpsDocumentWriter(xpsDoc);  
-        // The package is registered under the input path's URI so that parts can be resolved by
+        // The package is registered under the input file's full path URI so that parts can be resolved by
         // that URI while the sequence is loaded and written.
         PackageStore.AddPackage(tmpuri, diskpkg);
 
