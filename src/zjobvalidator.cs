@@ -108,10 +108,10 @@ public class zjobvalidator
 
         foreach(PackagePart pkgPart in diskpkg.GetParts())
         {
-            String extName = pkgPart.Uri.ToString();
+            String partUri = pkgPart.Uri.ToString();
             // The key is the text after the last dot of the part URI. An unlisted extension yields
             // null, which skips the content type check below.
-            String fileExt = MimeType[extName.Substring(extName.LastIndexOf('.')+1)];
+            String expectedType = MimeType[partUri.Substring(partUri.LastIndexOf('.')+1)];
             /* check relationship types of non-relationship parts */
             if( "application/vnd.openxmlformats-package.relationships+xml" != pkgPart.ContentType)
             {
@@ -126,7 +126,7 @@ public class zjobvalidator
                     }
                 }
             }
-            if ((null != fileExt) && (pkgPart.ContentType != fileExt))
+            if ((null != expectedType) && (pkgPart.ContentType != expectedType))
             {
                  throw new Exception("Invalid Content Type.");
             }
