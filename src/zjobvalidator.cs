@@ -156,7 +156,7 @@ public class zjobvalidator
         }
        catch(Exception e1) {
             // Failure is reported as four bytes of 255. Success leaves all four bytes zero.
-            endFile[0] = endFile[1] = endFile[2] = endFile[3] = (byte)255;
+            endFile[0] = endFile[1] = endFile[2] = endFile[3] = 255;
        }
 
        // The input handle is closed before the result is sent, so the delete at the end can
